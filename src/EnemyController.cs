@@ -4,7 +4,7 @@ using UnityEngine;
 using Unity.Netcode;
 
 [RequireComponent(typeof(NetworkObject))]
-public class EnemyController : NetworkBehaviour
+public class EnemyController : NetworkBehaviour, IDamageable
 {
     public enum EnemyState
     {

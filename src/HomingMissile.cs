@@ -205,7 +205,7 @@ public class HomingMissile : NetworkBehaviour
         {
             // Don't target the owner of the missile
             NetworkObject hitNetObj = hit.GetComponent<NetworkObject>();
-            if (hitNetObj != null && hitNetObj.OwnerClientId == ownerClientId)
+            if (hitNetObj != null && hitNetObj.IsPlayerObject && hitNetObj.OwnerClientId == ownerClientId)
                 continue;
                 
             float dist = Vector3.Distance(transform.position, hit.transform.position);
@@ -234,8 +234,8 @@ public class HomingMissile : NetworkBehaviour
     }
     
     /// <summary>
-    /// Any networked object not owned by the shooter detonates the missile, even if it has no
-    /// IDamageable, so that damage is then skipped.
+    /// Any networked object other than the shooter's own player detonates the missile, even if it
+    /// has no IDamageable, so that damage is then skipped.
     /// </summary>
     private void OnTriggerEnter2D(Collider2D other)
     {
@@ -244,7 +244,7 @@ public class HomingMissile : NetworkBehaviour
             
         // Check if hit a player
         NetworkObject player = other.GetComponent<NetworkObject>();
-        if (player != null && player.OwnerClientId != ownerClientId)
+        if (player != null && !(player.IsPlayerObject && player.OwnerClientId == ownerClientId))
         {
             // Hit another player
             IDamageable damageable = other.GetComponent<IDamageable>();

@@ -80,9 +80,9 @@ public class MissileWeapon : NetworkBehaviour
         {
             // Don't target self
             NetworkObject hitNetObj = hit.GetComponent<NetworkObject>();
-            // Any networked collider in the mask not owned by this player counts, including
-            // objects that are not players.
-            if (hitNetObj != null && hitNetObj.OwnerClientId != OwnerClientId)
+            // Any networked collider in the mask other than this client's own player counts,
+            // including objects that are not players.
+            if (hitNetObj != null && !(hitNetObj.IsPlayerObject && hitNetObj.OwnerClientId == OwnerClientId))
             {
                 return true;
             }
@@ -115,7 +115,7 @@ public class MissileWeapon : NetworkBehaviour
         {
             // Don't target self
             NetworkObject hitNetObj = hit.GetComponent<NetworkObject>();
-            if (hitNetObj == null || hitNetObj.OwnerClientId == OwnerClientId)
+            if (hitNetObj == null || (hitNetObj.IsPlayerObject && hitNetObj.OwnerClientId == OwnerClientId))
                 continue;
                 
             float dist = Vector3.Distance(transform.position, hit.transform.position);

@@ -2,7 +2,9 @@ using UnityEngine;
 using Unity.Netcode;
 using Unity.Netcode.Transports.UTP;
 using System;
+using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Collections.Generic;
 
 /// <summary>
@@ -15,12 +17,20 @@ public class NetworkDiscovery : MonoBehaviour
     /// </summary>
     [SerializeField] private float m_discoveryIntervalSeconds = 1f;
     [SerializeField] private int m_broadcastPort = 47777;
+    /// <summary>
+    /// Where discovery requests are sent. Point it at 127.0.0.1 to keep discovery on this machine.
+    /// </summary>
+    [SerializeField] private string m_broadcastAddress = "255.255.255.255";
     
     /// <summary>
-    /// isAdvertising is only set and cleared. Nothing in this class reads it.
+    /// While discovering, requests go out and answers are read each frame; while advertising, requests
+    /// are answered each frame.
     /// </summary>
     private bool isDiscovering = false;
     private bool isAdvertising = false;
+    private UdpClient discoverySocket;
+    private UdpClient advertisingSocket;
+    private const string DiscoveryRequest = "DISCOVER_SERVER";
     private float discoveryTimer = 0f;
     private List<DiscoveredServer> m_discoveredServers = new List<DiscoveredServer>();
     
@@ -44,8 +54,15 @@ public class NetworkDiscovery : MonoBehaviour
     
     void Update()
     {
+        if (isAdvertising)
+        {
+            AnswerDiscoveryRequests();
+        }
+        
         if (isDiscovering)
         {
+            ReceiveDiscoveryResponses();
+            
             discoveryTimer += Time.deltaTime;
             if (discoveryTimer >= m_discoveryIntervalSeconds)
             {
@@ -66,6 +83,9 @@ public class NetworkDiscovery : MonoBehaviour
     public void StartDiscovery()
     {
         // The list is cleared on start, so results from an earlier session never carry over.
+        StopDiscoverySocket();
+        discoverySocket = new UdpClient(0);
+        discoverySocket.EnableBroadcast = true;
         isDiscovering = true;
         discoveryTimer = 0f;
         m_discoveredServers.Clear();
@@ -78,6 +98,7 @@ public class NetworkDiscovery : MonoBehaviour
     public void StopDiscovery()
     {
         isDiscovering = false;
+        StopDiscoverySocket();
         Debug.Log("Stopped server discovery");
     }
     
@@ -86,6 +107,16 @@ public class NetworkDiscovery : MonoBehaviour
     /// </summary>
     public void StartAdvertising()
     {
+        StopAdvertisingSocket();
+        try
+        {
+            advertisingSocket = new UdpClient(m_broadcastPort);
+        }
+        catch (SocketException e)
+        {
+            Debug.LogError($"Cannot advertise on port {m_broadcastPort}: {e.Message}");
+            return;
+        }
         isAdvertising = true;
         Debug.Log("Started server advertising");
     }
@@ -96,6 +127,7 @@ public class NetworkDiscovery : MonoBehaviour
     public void StopAdvertising()
     {
         isAdvertising = false;
+        StopAdvertisingSocket();
         Debug.Log("Stopped server advertising");
     }
     
@@ -105,6 +137,76 @@ public class NetworkDiscovery : MonoBehaviour
     private void SendDiscoveryRequest()
     {
         Debug.Log("Sending discovery request");
+        byte[] request = Encoding.UTF8.GetBytes(DiscoveryRequest);
+        discoverySocket.Send(request, request.Length, m_broadcastAddress, m_broadcastPort);
+    }
+    
+    /// <summary>
+    /// Reads the answers that have arrived, without waiting; each is "port|player count|name".
+    /// </summary>
+    private void ReceiveDiscoveryResponses()
+    {
+        try
+        {
+            while (discoverySocket.Available > 0)
+            {
+                IPEndPoint sender = new IPEndPoint(IPAddress.Any, 0);
+                string[] answer = Encoding.UTF8.GetString(discoverySocket.Receive(ref sender)).Split('|', 3);
+                if (answer.Length == 3 && ushort.TryParse(answer[0], out ushort port) && int.TryParse(answer[1], out int playerCount))
+                {
+                    AddDiscoveredServer(sender.Address.ToString(), port, answer[2], playerCount);
+                }
+            }
+        }
+        catch (SocketException e)
+        {
+            Debug.LogWarning($"Discovery receive failed: {e.Message}");
+        }
+    }
+    
+    /// <summary>
+    /// Answers each waiting request with this server's game port, player count and name.
+    /// </summary>
+    private void AnswerDiscoveryRequests()
+    {
+        try
+        {
+            while (advertisingSocket.Available > 0)
+            {
+                IPEndPoint sender = new IPEndPoint(IPAddress.Any, 0);
+                if (Encoding.UTF8.GetString(advertisingSocket.Receive(ref sender)) != DiscoveryRequest)
+                {
+                    continue;
+                }
+                
+                ushort port = NetworkManager.Singleton.TryGetComponent<UnityTransport>(out var transport) ? transport.ConnectionData.Port : (ushort)0;
+                int playerCount = NetworkManager.Singleton.ConnectedClientsIds.Count;
+                byte[] answer = Encoding.UTF8.GetBytes($"{port}|{playerCount}|{Environment.MachineName}");
+                advertisingSocket.Send(answer, answer.Length, sender);
+            }
+        }
+        catch (SocketException e)
+        {
+            Debug.LogWarning($"Discovery answer failed: {e.Message}");
+        }
+    }
+    
+    private void StopDiscoverySocket()
+    {
+        discoverySocket?.Close();
+        discoverySocket = null;
+    }
+    
+    private void StopAdvertisingSocket()
+    {
+        advertisingSocket?.Close();
+        advertisingSocket = null;
+    }
+    
+    private void OnDestroy()
+    {
+        StopDiscoverySocket();
+        StopAdvertisingSocket();
     }
     
     /// <summary>

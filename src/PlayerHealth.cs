@@ -4,7 +4,7 @@ using UnityEngine;
 /// <summary>
 /// Handles player health and damage with improved network synchronization
 /// </summary>
-public class PlayerHealth : NetworkBehaviour
+public class PlayerHealth : NetworkBehaviour, IDamageable
 {
     [Header("Health Settings")]
     [SerializeField] private float maxHealth = 100f;

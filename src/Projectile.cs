@@ -71,9 +71,9 @@ public class Projectile : NetworkBehaviour
         // Don't hit the owner
         if (other.gameObject.TryGetComponent<NetworkObject>(out NetworkObject netObj))
         {
-            // Skips every networked object owned by the firing client, including that client's
-            // player.
-            if (netObj.OwnerClientId == ownerClientId.Value)
+            // Skips the firing client's own player. Server-owned objects such as enemies share the
+            // host's client id, so ownership alone would skip every enemy on a host.
+            if (netObj.IsPlayerObject && netObj.OwnerClientId == ownerClientId.Value)
                 return;
         }
 
