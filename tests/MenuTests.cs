@@ -24,4 +24,32 @@ public class MenuTests : SceneTest
         Assert.Same(ship.transform, Scene.GameplayCamera.GetComponent<CameraFollow>().target);
         Assert.False(NetworkManager.Singleton.IsListening);
     }
+
+    [Fact]
+    public void ReturningToTheMenuEndsTheSessionOrLocalGameAndExitQuits()
+    {
+        GameObject ship = Host();
+
+        Scene.MenuManager.ReturnToMainMenu();
+        Engine.Step(Frame);
+        Assert.False(NetworkManager.Singleton.IsListening);
+        Assert.False(Scene.GameManager.gameActive);
+        Assert.False(Scene.WorldContainer.activeSelf);
+        Assert.True(Scene.MenuManager.mainMenuPanel.activeSelf);
+        Assert.False(Scene.MenuManager.serverSetupPanel.activeSelf);
+        Assert.True(ship == null);
+
+        Scene.MenuManager.EnterLocalSpace();
+        Scene.MenuManager.ReturnToMainMenu();
+        Assert.False(Scene.GameManager.gameActive);
+        Assert.False(Scene.MenuManager.localGamePanel.activeSelf);
+
+        Scene.GameNetworkManager.StartHost();
+        Scene.GameNetworkManager.Disconnect();
+        Assert.False(NetworkManager.Singleton.IsListening);
+        Assert.True(Scene.MenuManager.mainMenuPanel.activeSelf);
+
+        Scene.MenuManager.ExitGame();
+        Assert.True(Engine.QuitRequested);
+    }
 }
