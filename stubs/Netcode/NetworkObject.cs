@@ -206,7 +206,6 @@ namespace Unity.Netcode
     [AttributeUsage(AttributeTargets.Method)]
     public sealed class ServerRpcAttribute : Attribute
     {
-        public bool RequireOwnership = true;
     }
 
     /// <summary>

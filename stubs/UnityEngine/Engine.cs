@@ -317,11 +317,6 @@ namespace UnityEngine
             return coroutine;
         }
 
-        internal static void StopCoroutines(MonoBehaviour owner)
-        {
-            s_Coroutines.RemoveAll(c => c.m_Owner == owner);
-        }
-
         private static void Advance(Coroutine coroutine)
         {
             bool more;

@@ -9,10 +9,8 @@ namespace UnityEngine
     /// </summary>
     public static class Mathf
     {
-        public const float PI = (float)Math.PI;
         public const float Deg2Rad = (float)(Math.PI / 180.0);
         public const float Rad2Deg = (float)(180.0 / Math.PI);
-        public const float Epsilon = float.Epsilon;
 
         public static float Abs(float f)
         {
@@ -124,13 +122,13 @@ namespace UnityEngine
         }
 
         /// <summary>Wraps t into the range 0..length.</summary>
-        public static float Repeat(float t, float length)
+        private static float Repeat(float t, float length)
         {
             return Clamp(t - (float)Math.Floor(t / length) * length, 0f, length);
         }
 
         /// <summary>The shortest signed difference from current to target in degrees, in -180..180.</summary>
-        public static float DeltaAngle(float current, float target)
+        private static float DeltaAngle(float current, float target)
         {
             float delta = Repeat(target - current, 360f);
             if (delta > 180f)
@@ -140,28 +138,11 @@ namespace UnityEngine
             return delta;
         }
 
-        /// <summary>True when a and b differ by less than a tiny tolerance relative to their size.</summary>
-        public static bool Approximately(float a, float b)
-        {
-            float tolerance = Max(1e-6f * Max(Abs(a), Abs(b)), Epsilon * 8f);
-            return Abs(b - a) < tolerance;
-        }
-
-        public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime)
-        {
-            return SmoothDamp(current, target, ref currentVelocity, smoothTime, float.PositiveInfinity, Time.deltaTime);
-        }
-
-        public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed)
-        {
-            return SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
-        }
-
         /// <summary>
         /// Moves current toward target as a critically damped spring that settles in about smoothTime
         /// seconds, never passing the target and never moving faster than maxSpeed.
         /// </summary>
-        public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
+        private static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
         {
             smoothTime = Max(0.0001f, smoothTime);
             double omega = 2.0 / smoothTime;
@@ -201,11 +182,6 @@ namespace UnityEngine
         public static float SmoothDampAngle(float current, float target, ref float currentVelocity, float smoothTime)
         {
             return SmoothDampAngle(current, target, ref currentVelocity, smoothTime, float.PositiveInfinity, Time.deltaTime);
-        }
-
-        public static float SmoothDampAngle(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed)
-        {
-            return SmoothDampAngle(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
         }
 
         /// <summary>SmoothDamp for angles in degrees, taking the shorter way round.</summary>
@@ -249,8 +225,6 @@ namespace UnityEngine
         public static Color black => new Color(0f, 0f, 0f, 1f);
         public static Color yellow => new Color(1f, 0.92f, 0.016f, 1f);
         public static Color cyan => new Color(0f, 1f, 1f, 1f);
-        public static Color magenta => new Color(1f, 0f, 1f, 1f);
-        public static Color gray => new Color(0.5f, 0.5f, 0.5f, 1f);
         public static Color clear => new Color(0f, 0f, 0f, 0f);
 
         /// <summary>Component-wise linear interpolation with t clamped to 0..1.</summary>

@@ -27,13 +27,12 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// A body moved by the physics step: forces and gravity change its velocity, drag slows it, and
-    /// its velocity moves its transform.
+    /// A body of unit mass moved by the physics step: forces and gravity change its velocity, drag
+    /// slows it, and its velocity moves its transform.
     /// </summary>
     public class Rigidbody2D : Component
     {
         [SerializeField] private Vector2 m_Velocity;
-        [SerializeField] private float m_Mass = 1f;
         [SerializeField] private float m_GravityScale = 1f;
         [SerializeField] private float m_Drag;
         [SerializeField] private float m_AngularDrag = 0.05f;
@@ -45,7 +44,6 @@ namespace UnityEngine
         private float? m_MoveRotation;
 
         public Vector2 velocity { get => m_Velocity; set => m_Velocity = value; }
-        public float mass { get => m_Mass; set => m_Mass = value; }
         public float gravityScale { get => m_GravityScale; set => m_GravityScale = value; }
         public float drag { get => m_Drag; set => m_Drag = value; }
         public float angularDrag { get => m_AngularDrag; set => m_AngularDrag = value; }
@@ -68,7 +66,7 @@ namespace UnityEngine
         {
             if (mode == ForceMode2D.Impulse)
             {
-                m_Velocity += force / m_Mass;
+                m_Velocity += force;
             }
             else
             {
@@ -96,7 +94,7 @@ namespace UnityEngine
 
         internal void Step(float dt)
         {
-            m_Velocity += (m_Force / m_Mass + Physics2D.gravity * m_GravityScale) * dt;
+            m_Velocity += (m_Force + Physics2D.gravity * m_GravityScale) * dt;
             m_Force = Vector2.zero;
             m_Velocity *= 1f / (1f + dt * m_Drag);
             position = m_MovePosition ?? position + m_Velocity * dt;

@@ -60,10 +60,6 @@ namespace UnityEngine
                 }
                 return new Vector3(WrapDegrees(ax), WrapDegrees(ay), WrapDegrees(az));
             }
-            set
-            {
-                this = Euler(value);
-            }
         }
 
         private static float WrapDegrees(double radians)
@@ -328,19 +324,6 @@ namespace UnityEngine
         public float m20, m21, m22, m23;
         public float m30, m31, m32, m33;
 
-        public static Matrix4x4 identity
-        {
-            get
-            {
-                Matrix4x4 m = new Matrix4x4();
-                m.m00 = 1f;
-                m.m11 = 1f;
-                m.m22 = 1f;
-                m.m33 = 1f;
-                return m;
-            }
-        }
-
         /// <summary>The matrix that scales by s, then rotates by q, then moves by pos.</summary>
         public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
         {
@@ -362,20 +345,6 @@ namespace UnityEngine
             m.m23 = pos.z;
             m.m33 = 1f;
             return m;
-        }
-
-        /// <summary>Transforms a point (w = 1), dividing by the resulting w.</summary>
-        public Vector3 MultiplyPoint(Vector3 point)
-        {
-            float px = m00 * point.x + m01 * point.y + m02 * point.z + m03;
-            float py = m10 * point.x + m11 * point.y + m12 * point.z + m13;
-            float pz = m20 * point.x + m21 * point.y + m22 * point.z + m23;
-            float pw = m30 * point.x + m31 * point.y + m32 * point.z + m33;
-            if (pw != 0f && pw != 1f)
-            {
-                return new Vector3(px / pw, py / pw, pz / pw);
-            }
-            return new Vector3(px, py, pz);
         }
     }
 }

@@ -131,11 +131,6 @@ namespace UnityEngine
             m_Pixels = (Color[])colors.Clone();
         }
 
-        public Color GetPixel(int x, int y)
-        {
-            return m_Pixels[y * width + x];
-        }
-
         public void Apply()
         {
         }
@@ -148,13 +143,10 @@ namespace UnityEngine
     public class Sprite : Object
     {
         public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; } = 100f;
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
         {
-            return new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit, name = "Sprite" };
+            return new Sprite { texture = texture, name = "Sprite" };
         }
     }
 

@@ -4,41 +4,16 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Text;
 
 namespace UnityEngine
 {
     /// <summary>
-    /// Saved settings as typed key/value pairs. Values live in memory; Save() writes them all to
-    /// <see cref="FilePath"/>, and the first read or write after start-up (or after FilePath is
-    /// set) loads that file if it exists. Each key holds one value of one type: a getter asked for
-    /// another type than the one stored returns its default. Unsaved changes are lost when the
-    /// process ends or FilePath is set.
-    /// File format, UTF-8 text, one entry a line: key TAB type TAB value, where type is int, float
-    /// or string, floats are written with the invariant culture and "R", and backslash, tab,
-    /// carriage return and newline in keys and strings are written as \\, \t, \r and \n. Lines
-    /// that do not parse are skipped.
+    /// Saved settings: ints and floats by key. Values live in memory, Save() writes them to
+    /// FilePath, one "key TAB int|float TAB value" line each, and the first use loads that file.
     /// </summary>
     public static class PlayerPrefs
     {
-        private enum ValueKind
-        {
-            Int,
-            Float,
-            String
-        }
-
-        private struct Entry
-        {
-            public ValueKind Kind;
-            public int IntValue;
-            public float FloatValue;
-            public string StringValue;
-        }
-
-        private static readonly object gate = new object();
-        private static readonly Dictionary<string, Entry> entries = new Dictionary<string, Entry>();
-        private static bool loaded;
+        private static Dictionary<string, object> values;
         private static string filePath = Path.Combine(AppContext.BaseDirectory, "PlayerPrefs.txt");
 
         /// <summary>
@@ -47,289 +22,68 @@ namespace UnityEngine
         /// </summary>
         public static string FilePath
         {
-            get
-            {
-                lock (gate)
-                {
-                    return filePath;
-                }
-            }
+            get { return filePath; }
             set
             {
-                if (string.IsNullOrEmpty(value))
-                {
-                    throw new ArgumentException("PlayerPrefs.FilePath must name a file.", nameof(value));
-                }
-                lock (gate)
-                {
-                    filePath = value;
-                    entries.Clear();
-                    loaded = false;
-                }
+                filePath = value;
+                values = null;
             }
         }
 
         public static void SetInt(string key, int value)
         {
-            Store(key, new Entry { Kind = ValueKind.Int, IntValue = value });
+            Values[key] = value;
         }
 
         public static int GetInt(string key)
         {
-            return GetInt(key, 0);
-        }
-
-        public static int GetInt(string key, int defaultValue)
-        {
-            Entry entry;
-            return TryGet(key, ValueKind.Int, out entry) ? entry.IntValue : defaultValue;
+            return Values.TryGetValue(key, out object value) && value is int number ? number : 0;
         }
 
         public static void SetFloat(string key, float value)
         {
-            Store(key, new Entry { Kind = ValueKind.Float, FloatValue = value });
+            Values[key] = value;
         }
 
         public static float GetFloat(string key)
         {
-            return GetFloat(key, 0f);
-        }
-
-        public static float GetFloat(string key, float defaultValue)
-        {
-            Entry entry;
-            return TryGet(key, ValueKind.Float, out entry) ? entry.FloatValue : defaultValue;
-        }
-
-        /// <summary>
-        /// Stores the string; null is stored as an empty string.
-        /// </summary>
-        public static void SetString(string key, string value)
-        {
-            Store(key, new Entry { Kind = ValueKind.String, StringValue = value ?? "" });
-        }
-
-        public static string GetString(string key)
-        {
-            return GetString(key, "");
-        }
-
-        public static string GetString(string key, string defaultValue)
-        {
-            Entry entry;
-            return TryGet(key, ValueKind.String, out entry) ? entry.StringValue : defaultValue;
+            return Values.TryGetValue(key, out object value) && value is float number ? number : 0f;
         }
 
         public static bool HasKey(string key)
         {
-            CheckKey(key);
-            lock (gate)
-            {
-                EnsureLoaded();
-                return entries.ContainsKey(key);
-            }
+            return Values.ContainsKey(key);
         }
 
-        public static void DeleteKey(string key)
-        {
-            CheckKey(key);
-            lock (gate)
-            {
-                EnsureLoaded();
-                entries.Remove(key);
-            }
-        }
-
-        /// <summary>
-        /// Removes every key from memory. The file keeps its old contents until Save().
-        /// </summary>
-        public static void DeleteAll()
-        {
-            lock (gate)
-            {
-                entries.Clear();
-                loaded = true;
-            }
-        }
-
-        /// <summary>
-        /// Writes every value held in memory to FilePath, replacing the file and creating its
-        /// folder if needed.
-        /// </summary>
         public static void Save()
         {
-            lock (gate)
+            List<string> lines = new List<string>();
+            foreach (KeyValuePair<string, object> pair in Values)
             {
-                EnsureLoaded();
-                StringBuilder builder = new StringBuilder();
-                foreach (KeyValuePair<string, Entry> pair in entries)
+                lines.Add(pair.Value is float number
+                    ? $"{pair.Key}\tfloat\t{number.ToString("R", CultureInfo.InvariantCulture)}"
+                    : $"{pair.Key}\tint\t{pair.Value}");
+            }
+            File.WriteAllLines(filePath, lines);
+        }
+
+        private static Dictionary<string, object> Values
+        {
+            get
+            {
+                if (values == null)
                 {
-                    builder.Append(Escape(pair.Key));
-                    builder.Append('\t');
-                    switch (pair.Value.Kind)
+                    values = new Dictionary<string, object>();
+                    foreach (string line in File.Exists(filePath) ? File.ReadAllLines(filePath) : new string[0])
                     {
-                        case ValueKind.Int:
-                            builder.Append("int\t");
-                            builder.Append(pair.Value.IntValue.ToString(CultureInfo.InvariantCulture));
-                            break;
-                        case ValueKind.Float:
-                            builder.Append("float\t");
-                            builder.Append(pair.Value.FloatValue.ToString("R", CultureInfo.InvariantCulture));
-                            break;
-                        default:
-                            builder.Append("string\t");
-                            builder.Append(Escape(pair.Value.StringValue));
-                            break;
+                        string[] parts = line.Split('\t');
+                        values[parts[0]] = parts[1] == "float"
+                            ? float.Parse(parts[2], CultureInfo.InvariantCulture)
+                            : (object)int.Parse(parts[2], CultureInfo.InvariantCulture);
                     }
-                    builder.Append('\n');
                 }
-
-                string directory = Path.GetDirectoryName(Path.GetFullPath(filePath));
-                if (!string.IsNullOrEmpty(directory))
-                {
-                    Directory.CreateDirectory(directory);
-                }
-                File.WriteAllText(filePath, builder.ToString(), new UTF8Encoding(false));
+                return values;
             }
-        }
-
-        private static void CheckKey(string key)
-        {
-            if (key == null)
-            {
-                throw new ArgumentNullException(nameof(key));
-            }
-        }
-
-        private static void Store(string key, Entry entry)
-        {
-            CheckKey(key);
-            lock (gate)
-            {
-                EnsureLoaded();
-                entries[key] = entry;
-            }
-        }
-
-        private static bool TryGet(string key, ValueKind kind, out Entry entry)
-        {
-            CheckKey(key);
-            lock (gate)
-            {
-                EnsureLoaded();
-                return entries.TryGetValue(key, out entry) && entry.Kind == kind;
-            }
-        }
-
-        // Callers hold the lock.
-        private static void EnsureLoaded()
-        {
-            if (loaded)
-            {
-                return;
-            }
-            loaded = true;
-            entries.Clear();
-            if (!File.Exists(filePath))
-            {
-                return;
-            }
-
-            string[] lines = File.ReadAllText(filePath, Encoding.UTF8).Split('\n');
-            foreach (string rawLine in lines)
-            {
-                string line = rawLine.TrimEnd('\r');
-                string[] parts = line.Split('\t');
-                if (parts.Length != 3)
-                {
-                    continue;
-                }
-
-                string key = Unescape(parts[0]);
-                Entry entry = new Entry();
-                switch (parts[1])
-                {
-                    case "int":
-                        if (!int.TryParse(parts[2], NumberStyles.Integer, CultureInfo.InvariantCulture, out entry.IntValue))
-                        {
-                            continue;
-                        }
-                        entry.Kind = ValueKind.Int;
-                        break;
-                    case "float":
-                        if (!float.TryParse(parts[2], NumberStyles.Float, CultureInfo.InvariantCulture, out entry.FloatValue))
-                        {
-                            continue;
-                        }
-                        entry.Kind = ValueKind.Float;
-                        break;
-                    case "string":
-                        entry.Kind = ValueKind.String;
-                        entry.StringValue = Unescape(parts[2]);
-                        break;
-                    default:
-                        continue;
-                }
-                entries[key] = entry;
-            }
-        }
-
-        private static string Escape(string text)
-        {
-            StringBuilder builder = new StringBuilder(text.Length);
-            foreach (char c in text)
-            {
-                switch (c)
-                {
-                    case '\\':
-                        builder.Append("\\\\");
-                        break;
-                    case '\t':
-                        builder.Append("\\t");
-                        break;
-                    case '\r':
-                        builder.Append("\\r");
-                        break;
-                    case '\n':
-                        builder.Append("\\n");
-                        break;
-                    default:
-                        builder.Append(c);
-                        break;
-                }
-            }
-            return builder.ToString();
-        }
-
-        private static string Unescape(string text)
-        {
-            StringBuilder builder = new StringBuilder(text.Length);
-            for (int i = 0; i < text.Length; i++)
-            {
-                char c = text[i];
-                if (c != '\\' || i + 1 == text.Length)
-                {
-                    builder.Append(c);
-                    continue;
-                }
-                i++;
-                switch (text[i])
-                {
-                    case 't':
-                        builder.Append('\t');
-                        break;
-                    case 'r':
-                        builder.Append('\r');
-                        break;
-                    case 'n':
-                        builder.Append('\n');
-                        break;
-                    default:
-                        builder.Append(text[i]);
-                        break;
-                }
-            }
-            return builder.ToString();
         }
     }
 
@@ -351,14 +105,6 @@ namespace UnityEngine
     {
         public uint numerator;
         public uint denominator;
-
-        /// <summary>
-        /// The rate in hertz; 0 when the denominator is 0.
-        /// </summary>
-        public double value
-        {
-            get { return denominator == 0 ? 0.0 : (double)numerator / denominator; }
-        }
     }
 
     /// <summary>
@@ -456,9 +202,6 @@ namespace UnityEngine
         private static readonly string[] levelNames = { "Very Low", "Low", "Medium", "High", "Very High", "Ultra" };
         private static int level = 3;
 
-        /// <summary>
-        /// The level names, indexed by level; a new copy each call.
-        /// </summary>
         public static string[] names
         {
             get { return (string[])levelNames.Clone(); }
@@ -481,10 +224,9 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// The listener component; only the global volume is modelled. volume starts at 1 and is
-    /// stored as given.
+    /// The global volume of what the game hears, from 0 to 1.
     /// </summary>
-    public sealed class AudioListener : Behaviour
+    public static class AudioListener
     {
         public static float volume { get; set; } = 1f;
     }
@@ -499,32 +241,17 @@ namespace UnityEngine.Audio
     {
         private readonly Dictionary<string, float> parameters = new Dictionary<string, float>();
 
-        public AudioMixer()
-        {
-        }
-
-        /// <summary>
-        /// Stores the value under the name and returns true.
-        /// </summary>
         public bool SetFloat(string name, float value)
         {
-            if (name == null)
-            {
-                throw new ArgumentNullException(nameof(name));
-            }
             parameters[name] = value;
             return true;
         }
 
         /// <summary>
-        /// Gets the value last set under the name; false and 0 if it was never set.
+        /// The value last set under the name; false if it was never set.
         /// </summary>
         public bool GetFloat(string name, out float value)
         {
-            if (name == null)
-            {
-                throw new ArgumentNullException(nameof(name));
-            }
             return parameters.TryGetValue(name, out value);
         }
     }

@@ -1,6 +1,5 @@
-// Stand-in for TextMeshPro (TMPro): text, input field and dropdown components, written from the calls in src/.
-
-using System;
+// Stand-in for TextMeshPro (TMPro): text, input field and dropdown components, written from the calls
+// in src/.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
@@ -8,174 +7,105 @@ using UnityEngine.Events;
 namespace TMPro
 {
     /// <summary>
-    /// A text component. Only the string is modelled: it starts empty, and assigning null stores
-    /// an empty string, so text is never null.
+    /// A text component; only its string is kept.
     /// </summary>
     public class TMP_Text : MonoBehaviour
     {
-        [SerializeField] private string textValue = "";
+        [SerializeField] private string m_Text = "";
 
         public string text
         {
-            get { return textValue; }
-            set { textValue = value ?? ""; }
+            get => m_Text;
+            set => m_Text = value ?? "";
         }
     }
 
     /// <summary>
-    /// The text component used on UI canvases. It adds nothing to <see cref="TMP_Text"/>.
+    /// The text component of UI canvases.
     /// </summary>
     public class TextMeshProUGUI : TMP_Text
     {
     }
 
     /// <summary>
-    /// A single-line text input. text starts empty and is never null. Select() and
-    /// ActivateInputField() give the field focus, DeactivateInputField() takes it away; each
-    /// field keeps its own focus flag, and focus is not copied with the component. caretPosition
-    /// stays within [0, text.Length]; setting text moves it back when the new text is shorter.
-    /// Nothing here types into the field: callers set text directly.
+    /// A single-line text input. Select and ActivateInputField give it focus.
     /// </summary>
     public class TMP_InputField : MonoBehaviour
     {
-        [SerializeField] private string textValue = "";
-
-        private bool focused;
-        private int caret;
+        [SerializeField] private string m_Text = "";
 
         public string text
         {
-            get { return textValue; }
-            set
-            {
-                textValue = value ?? "";
-                if (caret > textValue.Length)
-                {
-                    caret = textValue.Length;
-                }
-            }
+            get => m_Text;
+            set => m_Text = value ?? "";
         }
 
-        public bool isFocused
-        {
-            get { return focused; }
-        }
+        public bool isFocused { get; private set; }
 
-        public int caretPosition
-        {
-            get { return caret; }
-            set { caret = Math.Max(0, Math.Min(value, textValue.Length)); }
-        }
+        public int caretPosition { get; set; }
 
         public void Select()
         {
-            focused = true;
+            isFocused = true;
         }
 
         public void ActivateInputField()
         {
-            focused = true;
-        }
-
-        public void DeactivateInputField()
-        {
-            focused = false;
+            isFocused = true;
         }
     }
 
     /// <summary>
-    /// A dropdown list of text options. value is the selected index: setting it clamps to
-    /// [-1, options.Count - 1] (-1 means nothing is selected, as in a dropdown with a
-    /// placeholder) and, when the clamped index differs from the stored one, stores it and then
-    /// fires onValueChanged with it. value starts at 0. ClearOptions and AddOptions change only
-    /// the list: they neither move value nor fire the event, so value can be left outside the
-    /// list until it is set again.
+    /// A dropdown of text options. value is the selected index, kept within -1 (nothing selected,
+    /// as in a dropdown with a placeholder) and the last option; a change fires onValueChanged.
     /// </summary>
     public class TMP_Dropdown : MonoBehaviour
     {
         /// <summary>
-        /// One entry of the dropdown: its text only.
+        /// One option's text.
         /// </summary>
-        [Serializable]
+        [System.Serializable]
         public class OptionData
         {
-            [SerializeField] private string textValue;
-
-            // For the engine's copy of serialized values, which creates the copy without arguments.
-            private OptionData()
-            {
-            }
-
-            public OptionData(string text)
-            {
-                textValue = text;
-            }
-
-            public string text
-            {
-                get { return textValue; }
-                set { textValue = value; }
-            }
+            public string text;
         }
 
-        [SerializeField] private List<OptionData> optionList = new List<OptionData>();
-        [SerializeField] private int selectedIndex = 0;
+        [SerializeField] private List<OptionData> m_Options = new List<OptionData>();
+        [SerializeField] private int m_Value;
 
-        private UnityEvent<int> valueChangedEvent = new UnityEvent<int>();
+        public UnityEvent<int> onValueChanged { get; } = new UnityEvent<int>();
 
-        public UnityEvent<int> onValueChanged
-        {
-            get { return valueChangedEvent; }
-            set { valueChangedEvent = value; }
-        }
-
-        /// <summary>
-        /// The live list of options; assigning null stores an empty list.
-        /// </summary>
-        public List<OptionData> options
-        {
-            get { return optionList; }
-            set { optionList = value ?? new List<OptionData>(); }
-        }
+        public List<OptionData> options => m_Options;
 
         public int value
         {
-            get { return selectedIndex; }
+            get => m_Value;
             set
             {
-                int clamped = Math.Max(-1, Math.Min(value, optionList.Count - 1));
-                if (clamped == selectedIndex)
+                int clamped = Mathf.Clamp(value, -1, m_Options.Count - 1);
+                if (m_Value != clamped)
                 {
-                    return;
+                    m_Value = clamped;
+                    onValueChanged.Invoke(clamped);
                 }
-                selectedIndex = clamped;
-                valueChangedEvent.Invoke(clamped);
             }
         }
 
         public void ClearOptions()
         {
-            optionList.Clear();
+            m_Options.Clear();
         }
 
-        /// <summary>
-        /// Appends one option for each string, in order.
-        /// </summary>
         public void AddOptions(List<string> options)
         {
-            if (options == null)
-            {
-                throw new ArgumentNullException(nameof(options));
-            }
             foreach (string option in options)
             {
-                optionList.Add(new OptionData(option));
+                m_Options.Add(new OptionData { text = option });
             }
         }
 
         /// <summary>
-        /// Would redraw the caption from the selected option; there is no caption here, so it
-        /// does nothing.
+        /// Would redraw the caption; nothing is drawn.
         /// </summary>
         public void RefreshShownValue()
         {

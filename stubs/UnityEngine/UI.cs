@@ -1,56 +1,27 @@
 // Stand-in for Unity UI (UnityEngine.UI) and UnityEngine.Events, written from the calls in src/.
-
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine.Events
 {
-    /// <summary>
-    /// A callback with no arguments, as added to a <see cref="UnityEvent"/>.
-    /// </summary>
     public delegate void UnityAction();
 
-    /// <summary>
-    /// A callback with one argument, as added to a <see cref="UnityEvent{T0}"/>.
-    /// </summary>
     public delegate void UnityAction<T0>(T0 arg0);
 
     /// <summary>
-    /// A list of argument-less listeners. Invoke calls them in the order they were added. A
-    /// listener added or removed while Invoke runs takes effect from the next Invoke. An
-    /// exception thrown by a listener stops the call and reaches the caller of Invoke.
+    /// Listeners called in the order they were added.
     /// </summary>
-    [Serializable]
     public class UnityEvent
     {
-        private readonly List<UnityAction> listeners = new List<UnityAction>();
+        private readonly List<UnityAction> m_Listeners = new List<UnityAction>();
 
-        /// <summary>
-        /// Adds a listener. The same listener may be added more than once and then runs once for
-        /// each time it was added.
-        /// </summary>
         public void AddListener(UnityAction call)
         {
-            if (call == null)
-            {
-                throw new ArgumentNullException(nameof(call));
-            }
-            listeners.Add(call);
-        }
-
-        /// <summary>
-        /// Removes every registration of the listener (delegates compare equal when they have the
-        /// same method and target). Removing a listener that was never added does nothing.
-        /// </summary>
-        public void RemoveListener(UnityAction call)
-        {
-            listeners.RemoveAll(listener => listener.Equals(call));
+            m_Listeners.Add(call);
         }
 
         public void Invoke()
         {
-            UnityAction[] snapshot = listeners.ToArray();
-            foreach (UnityAction listener in snapshot)
+            foreach (UnityAction listener in m_Listeners.ToArray())
             {
                 listener();
             }
@@ -58,39 +29,20 @@ namespace UnityEngine.Events
     }
 
     /// <summary>
-    /// A list of listeners that take one argument. Same rules as <see cref="UnityEvent"/>.
+    /// Listeners of one argument, called in the order they were added.
     /// </summary>
-    [Serializable]
     public class UnityEvent<T0>
     {
-        private readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
+        private readonly List<UnityAction<T0>> m_Listeners = new List<UnityAction<T0>>();
 
-        /// <summary>
-        /// Adds a listener. The same listener may be added more than once and then runs once for
-        /// each time it was added.
-        /// </summary>
         public void AddListener(UnityAction<T0> call)
         {
-            if (call == null)
-            {
-                throw new ArgumentNullException(nameof(call));
-            }
-            listeners.Add(call);
-        }
-
-        /// <summary>
-        /// Removes every registration of the listener. Removing a listener that was never added
-        /// does nothing.
-        /// </summary>
-        public void RemoveListener(UnityAction<T0> call)
-        {
-            listeners.RemoveAll(listener => listener.Equals(call));
+            m_Listeners.Add(call);
         }
 
         public void Invoke(T0 arg0)
         {
-            UnityAction<T0>[] snapshot = listeners.ToArray();
-            foreach (UnityAction<T0> listener in snapshot)
+            foreach (UnityAction<T0> listener in m_Listeners.ToArray())
             {
                 listener(arg0);
             }
@@ -103,126 +55,71 @@ namespace UnityEngine.UI
     using UnityEngine.Events;
 
     /// <summary>
-    /// A clickable button. Nothing here clicks it; a test presses it with onClick.Invoke().
-    /// The event is not a serialized field, so a copied button starts with no listeners.
+    /// A button; a click invokes onClick.
     /// </summary>
     public class Button : MonoBehaviour
     {
-        private UnityEvent clickEvent = new UnityEvent();
-
-        public UnityEvent onClick
-        {
-            get { return clickEvent; }
-            set { clickEvent = value; }
-        }
+        public UnityEvent onClick { get; } = new UnityEvent();
     }
 
     /// <summary>
-    /// An on/off switch. Setting isOn to a different value fires onValueChanged with the new
-    /// value, after the value is stored; setting the same value fires nothing.
+    /// An on/off switch. A change of isOn fires onValueChanged; setting the same value does not.
     /// </summary>
     public class Toggle : MonoBehaviour
     {
-        [SerializeField] private bool isOnValue;
+        [SerializeField] private bool m_IsOn;
 
-        private UnityEvent<bool> valueChangedEvent = new UnityEvent<bool>();
-
-        public UnityEvent<bool> onValueChanged
-        {
-            get { return valueChangedEvent; }
-            set { valueChangedEvent = value; }
-        }
+        public UnityEvent<bool> onValueChanged { get; } = new UnityEvent<bool>();
 
         public bool isOn
         {
-            get { return isOnValue; }
+            get => m_IsOn;
             set
             {
-                if (isOnValue == value)
+                if (m_IsOn != value)
                 {
-                    return;
+                    m_IsOn = value;
+                    onValueChanged.Invoke(value);
                 }
-                isOnValue = value;
-                valueChangedEvent.Invoke(value);
             }
         }
     }
 
     /// <summary>
-    /// A slider whose value is kept inside [minValue, maxValue], 0 to 1 unless changed. Setting a
-    /// value is clamped first; when the clamped value differs from the stored one it is stored and
-    /// onValueChanged fires with it. Changing minValue or maxValue clamps the stored value again
-    /// by the same rule.
+    /// A slider from 0 to 1. A change of value fires onValueChanged; setting the same value does not.
     /// </summary>
     public class Slider : MonoBehaviour
     {
-        [SerializeField] private float minimum = 0f;
-        [SerializeField] private float maximum = 1f;
-        [SerializeField] private float sliderValue = 0f;
+        [SerializeField] private float m_Value;
 
-        private UnityEvent<float> valueChangedEvent = new UnityEvent<float>();
-
-        public UnityEvent<float> onValueChanged
-        {
-            get { return valueChangedEvent; }
-            set { valueChangedEvent = value; }
-        }
-
-        public float minValue
-        {
-            get { return minimum; }
-            set
-            {
-                minimum = value;
-                this.value = sliderValue;
-            }
-        }
-
-        public float maxValue
-        {
-            get { return maximum; }
-            set
-            {
-                maximum = value;
-                this.value = sliderValue;
-            }
-        }
+        public UnityEvent<float> onValueChanged { get; } = new UnityEvent<float>();
 
         public float value
         {
-            get { return sliderValue; }
+            get => m_Value;
             set
             {
-                float clamped = value;
-                if (clamped < minimum)
+                float clamped = Mathf.Clamp01(value);
+                if (m_Value != clamped)
                 {
-                    clamped = minimum;
+                    m_Value = clamped;
+                    onValueChanged.Invoke(clamped);
                 }
-                if (clamped > maximum)
-                {
-                    clamped = maximum;
-                }
-                if (clamped == sliderValue)
-                {
-                    return;
-                }
-                sliderValue = clamped;
-                valueChangedEvent.Invoke(clamped);
             }
         }
     }
 
     /// <summary>
-    /// A flat-coloured UI image. Only its colour is modelled; it starts white.
+    /// A flat-coloured UI image.
     /// </summary>
     public class Image : MonoBehaviour
     {
-        [SerializeField] private Color colorValue = Color.white;
+        [SerializeField] private Color m_Color = Color.white;
 
         public Color color
         {
-            get { return colorValue; }
-            set { colorValue = value; }
+            get => m_Color;
+            set => m_Color = value;
         }
     }
 }
