@@ -64,6 +64,7 @@ namespace UnityEngine
         {
             GameObject prefab = new GameObject(name);
             prefab.m_IsPrefab = true;
+            prefab.m_WasActive = false;
             return prefab;
         }
 

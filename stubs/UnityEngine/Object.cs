@@ -145,20 +145,14 @@ namespace UnityEngine
             m_Transform = new Transform();
             m_Transform.m_GameObject = this;
             m_Components.Add(m_Transform);
+            m_WasActive = true;
             Engine.Register(this);
-        }
-
-        public GameObject(string name, params Type[] components) : this(name)
-        {
-            foreach (Type type in components)
-            {
-                AddComponent(type);
-            }
         }
 
         internal GameObject(string name, bool building) : this(name)
         {
             m_Building = building;
+            m_WasActive = false;
         }
 
         public Transform transform => m_Transform;
