@@ -30,7 +30,7 @@ public class NetworkDiscovery : MonoBehaviour
     private bool isAdvertising = false;
     private UdpClient discoverySocket;
     private UdpClient advertisingSocket;
-    private const string DiscoveryRequest = "DISCOVER_SERVER";
+    private const string DISCOVERY_REQUEST = "DISCOVER_SERVER";
     private float discoveryTimer = 0f;
     private List<DiscoveredServer> m_discoveredServers = new List<DiscoveredServer>();
     
@@ -83,12 +83,12 @@ public class NetworkDiscovery : MonoBehaviour
     public void StartDiscovery()
     {
         // The list is cleared on start, so results from an earlier session never carry over.
-        StopDiscoverySocket();
-        discoverySocket = new UdpClient(0);
-        discoverySocket.EnableBroadcast = true;
         isDiscovering = true;
         discoveryTimer = 0f;
         m_discoveredServers.Clear();
+        StopDiscoverySocket();
+        discoverySocket = new UdpClient(0);
+        discoverySocket.EnableBroadcast = true;
         Debug.Log("Started server discovery");
     }
     
@@ -137,7 +137,7 @@ public class NetworkDiscovery : MonoBehaviour
     private void SendDiscoveryRequest()
     {
         Debug.Log("Sending discovery request");
-        byte[] request = Encoding.UTF8.GetBytes(DiscoveryRequest);
+        byte[] request = Encoding.UTF8.GetBytes(DISCOVERY_REQUEST);
         discoverySocket.Send(request, request.Length, m_broadcastAddress, m_broadcastPort);
     }
     
@@ -174,7 +174,7 @@ public class NetworkDiscovery : MonoBehaviour
             while (advertisingSocket.Available > 0)
             {
                 IPEndPoint sender = new IPEndPoint(IPAddress.Any, 0);
-                if (Encoding.UTF8.GetString(advertisingSocket.Receive(ref sender)) != DiscoveryRequest)
+                if (Encoding.UTF8.GetString(advertisingSocket.Receive(ref sender)) != DISCOVERY_REQUEST)
                 {
                     continue;
                 }
