@@ -80,9 +80,12 @@ public class NetworkTests : SceneTest
     public void DiscoveredServerIsDroppedFiveSecondsAfterItStopsAnswering()
     {
         Host();
+        int broadcastPort = FreePort();
+        SetField(Scene.Discovery, "m_broadcastPort", broadcastPort);
         Scene.Discovery.StartAdvertising();
         NetworkDiscovery finder = new GameObject("Finder").AddComponent<NetworkDiscovery>();
         SetField(finder, "m_broadcastAddress", "127.0.0.1");
+        SetField(finder, "m_broadcastPort", broadcastPort);
         finder.StartDiscovery();
         Assert.True(RunUntil(() => finder.DiscoveredServers.Count == 1, 10f, realTime: true));
 

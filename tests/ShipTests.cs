@@ -111,7 +111,10 @@ public class ShipTests : SceneTest
         Assert.Equal(new List<float> { 70f }, reported);
 
         ((IDamageable)health).TakeDamage(80f);
+        health.TakeDamage(10f);
+        health.Heal(50f);
         Assert.False(health.IsAlive);
+        Assert.Equal(0f, health.Health);
         Assert.False(ship.transform.Find("PlayerVisual").gameObject.activeSelf);
         Assert.False(ship.GetComponent<PlayerController>().enabled);
         Assert.False(ship.GetComponent<Collider2D>().enabled);
@@ -123,6 +126,9 @@ public class ShipTests : SceneTest
         Assert.True(ship.transform.Find("PlayerVisual").gameObject.activeSelf);
         Assert.True(ship.GetComponent<PlayerController>().enabled);
         Assert.True(ship.GetComponent<Collider2D>().enabled);
+        health.TakeDamage(30f);
+        health.Heal(50f);
+        Assert.Equal(100f, health.Health);
     }
 }
 
