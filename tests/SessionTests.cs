@@ -26,6 +26,25 @@ public class SessionTests : SceneTest
     }
 
     [Fact]
+    public void HostingAfterALocalGameSpawnsOnlyTheHostShip()
+    {
+        Scene.MenuManager.EnterLocalSpace();
+        Engine.Step(Frame);
+        GameObject localShip = Field<GameObject>(Scene.GameManager, "playerShip");
+        Scene.MenuManager.ReturnToMainMenu();
+        Vector3 parked = localShip.transform.position;
+
+        GameObject ship = Host();
+        Hold(KeyCode.W, 0.5f);
+
+        Assert.Single(Spawned<PlayerController>());
+        Assert.True(ship.GetComponent<NetworkObject>().IsOwner);
+        Assert.Same(ship.transform, Scene.GameplayCamera.GetComponent<CameraFollow>().target);
+        Assert.False(localShip.GetComponent<NetworkObject>().IsSpawned);
+        Assert.Equal(parked, localShip.transform.position);
+    }
+
+    [Fact]
     public void DedicatedServerListensWithoutALocalPlayer()
     {
         Scene.GameNetworkManager.StartServer();

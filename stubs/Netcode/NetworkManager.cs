@@ -287,11 +287,14 @@ namespace Unity.Netcode
             OnClientConnectedCallback?.Invoke(clientId);
         }
 
+        /// <summary>
+        /// Spawns the NetworkObjects placed in the scene; those made by Instantiate wait for Spawn.
+        /// </summary>
         private void SpawnSceneObjects()
         {
             foreach (NetworkObject networkObject in FindObjectsOfType<NetworkObject>())
             {
-                if (!networkObject.IsSpawned)
+                if (!networkObject.IsSpawned && !networkObject.gameObject.m_Instantiated)
                 {
                     SpawnLocally(networkObject, ServerClientId, false, true);
                 }

@@ -131,6 +131,7 @@ namespace UnityEngine
         internal bool m_IsPrefab;
         internal bool m_Building;
         internal bool m_WasActive;
+        internal bool m_Instantiated;
         private readonly Transform m_Transform;
         private string m_Tag = "Untagged";
         private int m_Layer;
@@ -149,8 +150,12 @@ namespace UnityEngine
             Engine.Register(this);
         }
 
+        /// <summary>
+        /// A copy made by Instantiate, so not part of the scene as built.
+        /// </summary>
         internal GameObject(string name, bool building) : this(name)
         {
+            m_Instantiated = true;
             m_Building = building;
             m_WasActive = false;
         }
