@@ -14,7 +14,7 @@ using UnityEngine.UI;
 /// <summary>
 /// Does the engine's part: builds the scene, steps about 60 frames a second until Application.Quit
 /// or the end of input, and turns each typed line into what a player does (a UI call, a click, a
-/// key press). Usage: dotnet run --project example -- [port]
+/// key press), one a frame. Usage: dotnet run --project example -- [port]
 /// </summary>
 public static class Program
 {
@@ -45,7 +45,7 @@ public static class Program
         long frame = 0;
         while (!Engine.QuitRequested)
         {
-            while (Time.time >= s_WaitUntil && commands.TryTake(out string command))
+            if (Time.time >= s_WaitUntil && commands.TryTake(out string command))
             {
                 Execute(command.Trim());
             }

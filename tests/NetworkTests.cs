@@ -24,7 +24,7 @@ public class NetworkTests : SceneTest
         address.text = " ";
         connect.onClick.Invoke();
         Assert.Equal("Please enter a valid IP address", status.text);
-        address.text = "localhost";
+        address.text = "127.0.0.1";
         port.text = "70000";
         connect.onClick.Invoke();
         Assert.Equal("Please enter a valid port number", status.text);
@@ -53,6 +53,16 @@ public class NetworkTests : SceneTest
         Assert.True(RunUntil(() => Scene.MenuManager.mainMenuPanel.activeSelf, 10f, realTime: true));
         Assert.False(NetworkManager.Singleton.IsListening);
         Assert.False(Scene.GameManager.gameActive);
+
+        Scene.MenuManager.ShowJoinServerPanel();
+        Engine.Step(Frame);
+        Transform panel = Scene.MenuManager.joinServerPanel.transform;
+        ushort closed = FreePort();
+        panel.Find("PortInput").GetComponent<TMP_InputField>().text = closed.ToString();
+        panel.Find("ConnectButton").GetComponent<Button>().onClick.Invoke();
+        Assert.Equal(closed, Scene.Transport.ConnectionData.Port);
+        Assert.True(RunUntil(() => Scene.MenuManager.mainMenuPanel.activeSelf, 10f, realTime: true));
+        Assert.False(NetworkManager.Singleton.IsListening);
     }
 
     [Fact]

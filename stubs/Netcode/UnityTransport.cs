@@ -24,8 +24,8 @@ namespace Unity.Netcode
 namespace Unity.Netcode.Transports.UTP
 {
     /// <summary>
-    /// The address a server listens on and a client connects to. Host names such as localhost are
-    /// resolved to their IPv4 address.
+    /// A server listens on localhost at ConnectionData.Port; a client connects to
+    /// ConnectionData.Address and Port.
     /// </summary>
     public class UnityTransport : MonoBehaviour
     {
@@ -48,11 +48,11 @@ namespace Unity.Netcode.Transports.UTP
         {
             try
             {
-                m_Listener = new TcpListener(Resolve(ConnectionData.Address), ConnectionData.Port);
+                m_Listener = new TcpListener(IPAddress.Loopback, ConnectionData.Port);
                 m_Listener.Start();
                 return true;
             }
-            catch (Exception e) when (e is SocketException || e is ArgumentException)
+            catch (SocketException)
             {
                 m_Listener = null;
                 return false;
@@ -142,22 +142,6 @@ namespace Unity.Netcode.Transports.UTP
                 }
             }
             return events;
-        }
-
-        private static IPAddress Resolve(string address)
-        {
-            if (IPAddress.TryParse(address, out IPAddress ip))
-            {
-                return ip;
-            }
-            foreach (IPAddress candidate in Dns.GetHostAddresses(address))
-            {
-                if (candidate.AddressFamily == AddressFamily.InterNetwork)
-                {
-                    return candidate;
-                }
-            }
-            throw new ArgumentException($"No IPv4 address for {address}");
         }
 
         /// <summary>
