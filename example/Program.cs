@@ -142,7 +142,8 @@ public static class Program
         object[] arguments = new object[parameters.Length];
         for (int i = 0; i < parameters.Length; i++)
         {
-            arguments[i] = i == 0 && value != null ? Convert(component, parameters[0].ParameterType, value) : parameters[i].DefaultValue;
+            arguments[i] = i == 0 && value != null ? Convert(component, parameters[0].ParameterType, value)
+                : parameters[i].HasDefaultValue ? parameters[i].DefaultValue : null;
         }
         try
         {
@@ -155,7 +156,9 @@ public static class Program
     }
 
     /// <summary>
-    /// A discovered server is picked by its index in the list, as a server list button would.
+    /// A discovered server is picked by its index in the list, as a server list button would; an
+    /// enum by its name, a vector as x,y or x,y,z, and a GameObject or component by the name of an
+    /// active scene object, as an event wired in the Inspector passes one.
     /// </summary>
     private static object Convert(MonoBehaviour component, Type type, string value)
     {
@@ -166,6 +169,25 @@ public static class Program
         if (type == typeof(float))
         {
             return Number(value);
+        }
+        if (type.IsEnum)
+        {
+            return Enum.Parse(type, value, true);
+        }
+        if (type == typeof(Vector2) || type == typeof(Vector3))
+        {
+            float[] axes = Array.ConvertAll(value.Split(','), Number);
+            Vector3 vector = new Vector3(axes[0], axes[1], axes.Length > 2 ? axes[2] : 0f);
+            return type == typeof(Vector2) ? (Vector2)vector : vector;
+        }
+        if (type == typeof(GameObject))
+        {
+            return FindObject(value);
+        }
+        if (typeof(Component).IsAssignableFrom(type))
+        {
+            return Array.Find(FindObject(value).GetComponents<Component>(), type.IsInstanceOfType)
+                ?? throw new ArgumentException($"{value} has no {type.Name}");
         }
         return System.Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
     }
