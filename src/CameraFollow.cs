@@ -261,8 +261,10 @@ public class CameraFollow : MonoBehaviour
         }
         
         // Periodically check if we've lost our target and are supposed to auto-find
-        if (target == null && autoFindNetworkedPlayer && !hasFoundTarget && !IsInvoking("AttemptToFindLocalPlayer"))
+        if (target == null && autoFindNetworkedPlayer && !IsInvoking("AttemptToFindLocalPlayer"))
         {
+            // A found target that was destroyed or despawned is lost, so the search starts again
+            hasFoundTarget = false;
             InvokeRepeating("AttemptToFindLocalPlayer", 0.2f, 0.2f);
         }
     }
@@ -404,8 +406,7 @@ public class CameraFollow : MonoBehaviour
     public void SetTarget(Transform newTarget)
     {
         target = newTarget;
-        // Passing null clears the target; Update then restarts auto-find polling only if
-        // hasFoundTarget is false, which this line ensures.
+        // Passing null clears the target; Update then restarts auto-find polling.
         hasFoundTarget = newTarget != null;
         
         if (hasFoundTarget)

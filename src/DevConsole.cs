@@ -66,6 +66,12 @@ public class DevConsole : MonoBehaviour
         }
     }
 
+    void OnDestroy()
+    {
+        // The log event is static, so it would otherwise keep calling this console after it is gone
+        Application.logMessageReceived -= HandleLog;
+    }
+
     void HandleLog(string logString, string stackTrace, LogType type)
     {
         // logText keeps growing until the "clear" command runs.

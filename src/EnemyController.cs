@@ -785,7 +785,7 @@ public class EnemyController : NetworkBehaviour, IDamageable
                     FireProjectileServerRpc();
                 }
             }
-            else
+            else if (distanceToPlayer <= attackRange)
             {
                 // Melee attack with small delay to look more natural
                 NetworkObject playerNetObj = targetPlayer.GetComponent<NetworkObject>();
@@ -1268,9 +1268,6 @@ public class EnemyController : NetworkBehaviour, IDamageable
         
         // Only increase movement speed with difficulty
         moveSpeed *= Mathf.Sqrt(difficulty); // Square root to make scaling gentler
-        
-        // Increase attack damage (few hits to kill a ship like expected)
-        attackDamage *= difficulty; // Linear scaling for damage, main source of difficulty
     }
     
     public void TakeDamage(float damage)
@@ -1299,7 +1296,8 @@ public class EnemyController : NetworkBehaviour, IDamageable
     
     private void Die()
     {
-        if (!IsServer) return;
+        // An enemy already dead ignores further hits during its despawn delay
+        if (!IsServer || currentState.Value == EnemyState.Dead) return;
         
         // Setting Dead stops both Update and FixedUpdate AI on the server before the despawn.
         currentState.Value = EnemyState.Dead;

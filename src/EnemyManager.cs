@@ -186,7 +186,7 @@ public class EnemyManager : NetworkBehaviour
         spawnPos.z = spawnZPosition;
 
         // Ensure spawn positions are far enough from players
-        spawnPos = EnsureSafePlayerDistance(spawnPos);
+        spawnPos = EnsureSafePlayerDistance(spawnPos, eligibleSpawnAreas);
 
         // Double-check that Z is still set correctly after position adjustment
         spawnPos.z = spawnZPosition;
@@ -319,7 +319,7 @@ public class EnemyManager : NetworkBehaviour
     /// Tries up to five positions and falls back to the last one even if still too close, so the
     /// spawn is never skipped. Distance is 3D and includes the Z difference to each player.
     /// </summary>
-    private Vector3 EnsureSafePlayerDistance(Vector3 spawnPos)
+    private Vector3 EnsureSafePlayerDistance(Vector3 spawnPos, List<SpawnArea> eligibleSpawnAreas)
     {
         // Store original Z position
         float originalZ = spawnPos.z;
@@ -351,8 +351,8 @@ public class EnemyManager : NetworkBehaviour
                 return spawnPos; // Found a good position
             }
 
-            // If too close, try another random position from a random spawn area
-            SpawnArea randomArea = spawnAreas[Random.Range(0, spawnAreas.Count)];
+            // If too close, try another random position from a spawn area that allows the group
+            SpawnArea randomArea = eligibleSpawnAreas[Random.Range(0, eligibleSpawnAreas.Count)];
             spawnPos = randomArea.GetRandomPosition();
         }
 

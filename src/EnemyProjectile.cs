@@ -41,6 +41,8 @@ public class EnemyProjectile : NetworkBehaviour
     // Component references
     private Rigidbody2D rb;
     [SerializeField] private SpriteRenderer spriteRenderer;
+    // The generated sprite is made once and shared, so shots leave no textures behind
+    private static Sprite generatedSprite;
     
     // Visual customization
     [SerializeField] private Color projectileColor = Color.yellow;
@@ -237,7 +239,11 @@ public class EnemyProjectile : NetworkBehaviour
                 else
                 {
                     // Create a simple circular sprite
-                    spriteRenderer.sprite = CreateDefaultProjectileSprite();
+                    if (generatedSprite == null)
+                    {
+                        generatedSprite = CreateDefaultProjectileSprite();
+                    }
+                    spriteRenderer.sprite = generatedSprite;
                 }
             }
             
@@ -316,7 +322,7 @@ public class EnemyProjectile : NetworkBehaviour
         }
         
         // Only update movement on clients if not already handled by rigidbody
-        if (!IsServer && rb != null)
+        if (!IsServer && rb != null && !hasHitSomething)
         {
             if (networkDirection.Value.sqrMagnitude > 0.01f)
             {
@@ -490,6 +496,9 @@ public class EnemyProjectile : NetworkBehaviour
         if (NetworkManager == null || !NetworkManager.IsListening)
             return;
             
+        // Clients learn of the hit here, so Update and FixedUpdate stop restoring the velocity
+        hasHitSomething = true;
+        
         // Flash white briefly
         if (rb != null)
         {

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Unity.Netcode;
 
 /// <summary>
 /// Switches between the menu and gameplay cameras, activates the world container, and spawns or
@@ -238,8 +239,8 @@ public class GameManager : MonoBehaviour
     }
     
     /// <summary>
-    /// Only acts while a game is active. Hides the world and restores the menu camera, but does not
-    /// destroy playerShip or clear the reference.
+    /// Only acts while a game is active. Hides the world, destroys a locally spawned ship and
+    /// restores the menu camera.
     /// </summary>
     public void EndGame()
     {
@@ -252,6 +253,12 @@ public class GameManager : MonoBehaviour
             if (gameWorldContainer != null)
             {
                 gameWorldContainer.SetActive(false);
+            }
+            
+            // A ship from a local game is outside the container and not cleaned up by the network
+            if (playerShip != null && !playerShip.GetComponent<NetworkObject>().IsSpawned)
+            {
+                Destroy(playerShip);
             }
             
             // Switch back to main menu camera

@@ -274,9 +274,8 @@ public class GameNetworkManager : MonoBehaviour
     private void OnClientConnected(ulong clientId)
     {
         Debug.Log($"Client connected: {clientId} - IsHost: {NetworkManager.Singleton.IsHost}, IsServer: {NetworkManager.Singleton.IsServer}, IsClient: {NetworkManager.Singleton.IsClient}");
-        // On a host this branch runs for every client that connects, not only the host's own. Each
-        // join repeats the panel switch, StartNetworkedGame and the debug visuals.
-        if (isConnecting || NetworkManager.Singleton.IsHost)
+        // Only this instance's own connection switches to the game; later joins on a host leave it
+        if (isConnecting)
         {
             isConnecting = false;
             HideAllPanels();
@@ -292,14 +291,16 @@ public class GameNetworkManager : MonoBehaviour
                 Debug.LogError("Network game panel reference is missing!");
             }
             
-            // On a host, OnServerStarted has usually called this already, so
-            // GameManager.StartNetworkedGame can run more than once per session.
-            StartNetworkedGame();
-
-            // Spawn players after network game is started
-            if(NetworkManager.Singleton.IsServer || NetworkManager.Singleton.IsHost)
+            // On a host, OnServerStarted has already started the game and spawned the players
+            if (!NetworkManager.Singleton.IsHost)
             {
-                SpawnNetworkPlayer();
+                StartNetworkedGame();
+
+                // Spawn players after network game is started
+                if(NetworkManager.Singleton.IsServer || NetworkManager.Singleton.IsHost)
+                {
+                    SpawnNetworkPlayer();
+                }
             }
         }
     }

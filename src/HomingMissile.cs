@@ -239,7 +239,8 @@ public class HomingMissile : NetworkBehaviour
     /// </summary>
     private void OnTriggerEnter2D(Collider2D other)
     {
-        if (!IsServer)
+        // A missile that already detonated in this physics step is no longer spawned
+        if (!IsServer || !IsSpawned)
             return;
             
         // Check if hit a player

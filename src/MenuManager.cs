@@ -149,8 +149,7 @@ public class MenuManager : MonoBehaviour
         
         // Hide all menus and panels
         localGamePanel.SetActive(false);
-        // joinServerPanel is not hidden here, so it stays visible alongside the main menu after a
-        // join.
+        joinServerPanel.SetActive(false);
         serverSetupPanel.SetActive(false);
         optionsPanel.SetActive(false);
         

@@ -31,6 +31,7 @@ public class NetworkPositionInterpolator : NetworkBehaviour
     private Vector3 previousPosition;
     private Vector3 velocity;
     private float lastNetworkUpdate;
+    private float lastUpdateInterval;
 
     // Components
     private Rigidbody2D rb2d;
@@ -86,6 +87,7 @@ public class NetworkPositionInterpolator : NetworkBehaviour
             // Example: moving from (0,0,0) to (1,0,0) over 0.2 s gives a velocity of (5,0,0) per
             // second.
             velocity = (newPosition - previousPosition) / deltaTime;
+            lastUpdateInterval = deltaTime;
         }
         
         targetNetworkPosition = newPosition;
@@ -121,9 +123,9 @@ public class NetworkPositionInterpolator : NetworkBehaviour
         // Add prediction if enabled
         if (usePrediction)
         {
-            // Extrapolation grows with the time since the last update, so a stalled stream keeps
-            // pushing the target along the last velocity.
-            float timeSinceUpdate = Time.time - lastNetworkUpdate;
+            // Extrapolation grows with the time since the last update, up to one update interval,
+            // so a stalled stream leaves the target where the next update was expected.
+            float timeSinceUpdate = Mathf.Min(Time.time - lastNetworkUpdate, lastUpdateInterval);
             targetPosition += velocity * timeSinceUpdate * predictionFactor;
         }
 

@@ -1,6 +1,7 @@
 using UnityEngine;
 using Unity.Netcode;
 using System.Collections;
+using System.Collections.Generic;
 
 /// <summary>
 /// Utility script to check if player positions are synchronized properly
@@ -63,8 +64,8 @@ public class NetworkPositionMonitor : MonoBehaviour
         // The count includes players behind the camera, but nothing currently displays it.
         int playerCount = 0;
         
-        // Draw labels for each player
-        foreach (var networkObject in NetworkManager.Singleton.SpawnManager.SpawnedObjectsList)
+        // Draw labels for each player; there is no spawn manager while networking is stopped
+        foreach (var networkObject in NetworkManager.Singleton.SpawnManager?.SpawnedObjectsList ?? new HashSet<NetworkObject>())
         {
             if (networkObject.TryGetComponent<PlayerController>(out var player))
             {
@@ -105,7 +106,7 @@ public class NetworkPositionMonitor : MonoBehaviour
     /// </summary>
     void OnDrawGizmos()
     {
-        if (!drawLines || !Application.isPlaying || NetworkManager.Singleton == null)
+        if (!drawLines || !Application.isPlaying || NetworkManager.Singleton == null || !NetworkManager.Singleton.IsListening)
             return;
             
         // Draw a line between each player and origin

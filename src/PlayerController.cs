@@ -326,10 +326,10 @@ public class PlayerController : NetworkBehaviour
         // Create a simple thruster particle effect
         GameObject particleObj = new GameObject("Thruster");
         particleObj.transform.SetParent(visualObject.transform, false);
-        // The emitter sits behind the ship's centre and is turned 180 degrees, so the cone fires
-        // out of the rear.
+        // The emitter sits behind the ship's centre and is tilted so the cone's axis (local Z)
+        // points out of the rear.
         particleObj.transform.localPosition = new Vector3(0, -0.5f, 0);
-        particleObj.transform.localRotation = Quaternion.Euler(0, 0, 180);
+        particleObj.transform.localRotation = Quaternion.Euler(90, 0, 0);
         
         // Add and configure particle system
         thrusterParticles = particleObj.AddComponent<ParticleSystem>();
@@ -641,9 +641,9 @@ public class PlayerController : NetworkBehaviour
                 Vector2 targetVelocity = targetNetworkVelocity;
                 rb.velocity = Vector2.Lerp(rb.velocity, targetVelocity, networkSmoothingFactor);
             }
-            else
+            else if (Quaternion.Angle(transform.rotation, targetNetworkRotation) <= 0.1f)
             {
-                // Close enough, we're done with this particular update
+                // Close enough in position and rotation, we're done with this particular update
                 isNetworkPositionDirty = false;
             }
         }
@@ -693,6 +693,8 @@ public class PlayerController : NetworkBehaviour
         
         // Update speed display
         float currentSpeed = rb != null ? rb.velocity.magnitude : 0;
+        // Remote copies run no input handling, so the percentage is also taken here
+        currentSpeedPercent = currentSpeed / maxSpeed;
         float percentOfMax = Mathf.Round(currentSpeedPercent * 100);
         speedDebugText.text = $"{Mathf.Round(currentSpeed * 10) / 10} / {maxSpeed} ({percentOfMax}%)";
         

@@ -66,7 +66,8 @@ public class Projectile : NetworkBehaviour
 
     private void OnTriggerEnter2D(Collider2D other)
     {
-        if (!IsServer) return;
+        // A shot that already hit in this physics step is no longer spawned
+        if (!IsServer || !IsSpawned) return;
 
         // Don't hit the owner
         if (other.gameObject.TryGetComponent<NetworkObject>(out NetworkObject netObj))

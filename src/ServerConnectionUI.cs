@@ -77,7 +77,7 @@ public class ServerConnectionUI : MonoBehaviour
             return;
         }
         
-        UpdateConnectionStatus("Connecting...", true, connectingColor);
+        UpdateConnectionStatus("Connecting...", false, connectingColor);
         
         // Make sure we set the connection details directly in the transport
         if (NetworkManager.Singleton.gameObject.TryGetComponent<UnityTransport>(out var transport))

@@ -59,5 +59,12 @@ public class CameraTests : SceneTest
 
         Assert.Same(ship.transform, follow.target);
         Assert.Contains("Camera found local player: " + ship.name, Logs);
+
+        Scene.GameManager.gameplayCamera = null;
+        Scene.MenuManager.ReturnToMainMenu();
+        Engine.Step(Frame);
+        GameObject respawned = Host();
+        Run(0.5f);
+        Assert.Same(respawned.transform, follow.target);
     }
 }

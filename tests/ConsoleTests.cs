@@ -36,5 +36,11 @@ public class ConsoleTests : SceneTest
 
         Hold(KeyCode.F1, Frame);
         Assert.False(console.consolePanel.activeSelf);
+
+        Object.Destroy(console.gameObject);
+        Engine.Step(Frame);
+        string last = console.logText.text;
+        Debug.Log("Console gone");
+        Assert.Equal(last, console.logText.text);
     }
 }

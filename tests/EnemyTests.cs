@@ -34,19 +34,33 @@ public class EnemyTests : SceneTest
         Assert.Equal(0.5f, fill.localScale.x, 3);
         enemy.TakeDamage(60f);
         Assert.Contains(Logs, line => line.StartsWith("Enemy state changed") && line.EndsWith("to Dead"));
+        enemy.TakeDamage(10f);
         Run(2.1f);
         Assert.True(enemy == null);
+        Assert.Single(Logs, line => line.StartsWith("Enemy destroyed"));
+        Assert.DoesNotContain(Logs, line => line.Contains("is not spawned"));
     }
 
     [Fact]
-    public void MeleeEnemyHitsTheShipDirectly()
+    public void MeleeEnemyHitsTheShipDirectlyOnlyWithinAttackRange()
     {
         GameObject ship = HostWithoutMissiles();
         GameObject enemy = SpawnEnemy(new Vector3(0f, 5f, 1f));
-        SetField(enemy.GetComponent<EnemyController>(), "useProjectileAttacks", false);
+        EnemyController controller = enemy.GetComponent<EnemyController>();
+        SetField(controller, "useProjectileAttacks", false);
+        controller.SetDifficulty(2f);
+        PlayerHealth health = ship.GetComponent<PlayerHealth>();
 
-        Assert.True(RunUntil(() => ship.GetComponent<PlayerHealth>().Health < 100f, 5f));
-        Assert.Equal(90f, ship.GetComponent<PlayerHealth>().Health);
+        Assert.True(RunUntil(() => Logs.Exists(line => line.EndsWith("to Attack")), 5f));
+        Run(3f);
+        Assert.Equal(100f, health.Health);
+
+        Assert.True(RunUntil(() =>
+        {
+            ship.transform.position = enemy.transform.position + new Vector3(0f, -1.5f, -1f);
+            return health.Health < 100f;
+        }, 5f));
+        Assert.Equal(80f, health.Health);
         Assert.Empty(Spawned<EnemyProjectile>());
     }
 

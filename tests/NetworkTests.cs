@@ -45,6 +45,25 @@ public class NetworkTests : SceneTest
     }
 
     [Fact]
+    public void ARemoteJoinLeavesTheHostsGameAsItIs()
+    {
+        Host();
+        Predicate<string> start = line => line == "GameManager: Starting networked game...";
+        Predicate<string> marker = line => line.StartsWith("Created debug visual");
+        int starts = Logs.FindAll(start).Count;
+        int markers = Logs.FindAll(marker).Count;
+
+        using GameProcess client = new GameProcess(Port);
+        client.Send("call MenuManager.JoinServer");
+        Assert.True(RunUntil(() => Logs.Exists(line => line.StartsWith("Client connected: 1")), 30f, realTime: true));
+        Run(0.5f);
+
+        Assert.Equal(starts, Logs.FindAll(start).Count);
+        Assert.Equal(markers, Logs.FindAll(marker).Count);
+        Assert.True(Scene.MenuManager.joinServerPanel.transform.parent.Find("NetworkGamePanel").gameObject.activeSelf);
+    }
+
+    [Fact]
     public void JoiningWhereNoHostAnswersEndsInTheMainMenu()
     {
         Scene.MenuManager.JoinServer();
@@ -127,9 +146,25 @@ public class NetworkTests : SceneTest
         interpolator.OnNetworkUpdate(new Vector3(3f, 0f, 0f), Quaternion.identity);
         Run(0.5f);
         Assert.True(copy.transform.position.x > 3.5f);
+        Run(2f);
+        Assert.InRange(copy.transform.position.x, 3.9f, 4.1f);
 
         interpolator.OnNetworkUpdate(new Vector3(20f, 5f, 0f), Quaternion.identity);
         Assert.Equal(new Vector3(20f, 5f, 0f), copy.transform.position);
+    }
+
+    [Fact]
+    public void RemoteShipTurnsAllTheWayToTheReceivedRotation()
+    {
+        GameObject copy = UnityEngine.Object.Instantiate(Scene.PlayerShipPrefab);
+        PlayerController controller = copy.GetComponent<PlayerController>();
+        Invoke(controller, "InitializeRigidbody");
+        Engine.Step(Frame);
+
+        Invoke(controller, "OnRotationChanged", Quaternion.identity, Quaternion.Euler(0f, 0f, 90f));
+        Run(1f);
+
+        Assert.Equal(90f, copy.transform.eulerAngles.z, 0);
     }
 
     [Fact]

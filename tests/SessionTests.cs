@@ -32,16 +32,13 @@ public class SessionTests : SceneTest
         Engine.Step(Frame);
         GameObject localShip = Field<GameObject>(Scene.GameManager, "playerShip");
         Scene.MenuManager.ReturnToMainMenu();
-        Vector3 parked = localShip.transform.position;
 
         GameObject ship = Host();
-        Hold(KeyCode.W, 0.5f);
 
         Assert.Single(Spawned<PlayerController>());
         Assert.True(ship.GetComponent<NetworkObject>().IsOwner);
         Assert.Same(ship.transform, Scene.GameplayCamera.GetComponent<CameraFollow>().target);
-        Assert.False(localShip.GetComponent<NetworkObject>().IsSpawned);
-        Assert.Equal(parked, localShip.transform.position);
+        Assert.True(localShip == null);
     }
 
     [Fact]
@@ -129,11 +126,22 @@ public class SessionTests : SceneTest
         Invoke(Scene.EnemyManager, "SpawnEnemy");
         Assert.Contains("No valid spawn areas found for group 'Always'", Logs);
         Assert.Empty(Spawned<EnemyController>());
+
+        GameObject near = new GameObject("Near Area");
+        near.transform.position = new Vector3(0f, 5f, 0f);
+        SpawnArea allowing = near.AddComponent<SpawnArea>();
+        near.GetComponent<BoxCollider2D>().size = new Vector2(2f, 2f);
+        Field<List<SpawnArea>>(Scene.EnemyManager, "spawnAreas").Add(allowing);
+        Invoke(Scene.EnemyManager, "SpawnEnemy");
+        Vector3 spawned = Assert.Single(Spawned<EnemyController>()).transform.position;
+        Assert.InRange(spawned.y, 4f, 6f);
     }
 
     [Fact]
     public void MonitorsLogTheWorldAndPlayersAndHandTheLocalPlayerOn()
     {
+        Engine.Step(Frame);
+        Assert.Contains("Network: Disconnected", Engine.GuiLabels);
         GameObject ship = Host();
         Run(2.5f);
 

@@ -38,6 +38,8 @@ public class ShipTests : SceneTest
         SetField(ship.GetComponent<MissileWeapon>(), "autoFireWhenTargetAvailable", false);
         GameObject enemy = SpawnEnemy(new Vector3(0f, 6f, 0f));
         enemy.GetComponent<EnemyController>().enabled = false;
+        EnemyController twin = SpawnEnemy(new Vector3(0f, 6f, 0f)).GetComponent<EnemyController>();
+        twin.enabled = false;
         Run(0.3f);
 
         Input.SetKey(KeyCode.Space, true);
@@ -49,10 +51,12 @@ public class ShipTests : SceneTest
         Assert.True(shot.GetComponent<Rigidbody2D>().velocity.y > 19f);
 
         Run(0.5f);
-        Assert.Equal(80f, enemy.GetComponent<EnemyController>().Health);
+        Assert.Equal(180f, enemy.GetComponent<EnemyController>().Health + twin.Health);
         Assert.True(shot == null);
+        Assert.DoesNotContain(Logs, line => line.Contains("is not spawned"));
 
         Object.Destroy(enemy);
+        Object.Destroy(twin.gameObject);
         Input.SetKey(KeyCode.Space, true);
         Run(1f);
         Input.SetKey(KeyCode.Space, false);
@@ -68,6 +72,8 @@ public class ShipTests : SceneTest
         SetField(ship.GetComponent<MissileWeapon>(), "autoFireWhenTargetAvailable", false);
         EnemyController enemy = SpawnEnemy(new Vector3(6f, 8f, 0f)).GetComponent<EnemyController>();
         enemy.enabled = false;
+        EnemyController twin = SpawnEnemy(new Vector3(6f, 8f, 0f)).GetComponent<EnemyController>();
+        twin.enabled = false;
         SpawnEnemy(new Vector3(-30f, 30f, 0f)).GetComponent<EnemyController>().enabled = false;
         Run(1.5f);
 
@@ -76,8 +82,9 @@ public class ShipTests : SceneTest
         HomingMissile missile = Assert.Single(Spawned<HomingMissile>());
 
         Run(3f);
-        Assert.Equal(65f, enemy.Health);
+        Assert.Equal(165f, enemy.Health + twin.Health);
         Assert.True(missile == null);
+        Assert.DoesNotContain(Logs, line => line.Contains("is not spawned"));
     }
 
     [Fact]

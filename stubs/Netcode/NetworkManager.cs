@@ -75,7 +75,12 @@ namespace Unity.Netcode
 
         public static NetworkManager Singleton { get; private set; }
 
-        public NetworkSpawnManager SpawnManager { get; } = new NetworkSpawnManager();
+        private readonly NetworkSpawnManager m_SpawnManager = new NetworkSpawnManager();
+
+        /// <summary>
+        /// There is a spawn manager only while a session runs, as in Netcode.
+        /// </summary>
+        public NetworkSpawnManager SpawnManager => IsListening ? m_SpawnManager : null;
 
         public bool IsServer { get; private set; }
         public bool IsClient { get; private set; }
@@ -190,7 +195,7 @@ namespace Unity.Netcode
             }
             bool wasClient = IsClient;
             Transport.Shutdown();
-            foreach (NetworkObject networkObject in new List<NetworkObject>(SpawnManager.SpawnedObjectsList))
+            foreach (NetworkObject networkObject in new List<NetworkObject>(m_SpawnManager.SpawnedObjectsList))
             {
                 DespawnLocally(networkObject, !networkObject.m_SceneObject);
             }
@@ -244,7 +249,7 @@ namespace Unity.Netcode
             else if ((kind == TransportEvent.Disconnected || message == "BYE") && m_ConnectedClients.Remove(peer))
             {
                 Transport.DisconnectPeer(peer);
-                foreach (NetworkObject owned in SpawnManager.GetClientOwnedObjects(peer))
+                foreach (NetworkObject owned in m_SpawnManager.GetClientOwnedObjects(peer))
                 {
                     DespawnLocally(owned, true);
                 }
@@ -313,8 +318,8 @@ namespace Unity.Netcode
             networkObject.IsPlayerObject = playerObject;
             networkObject.m_SceneObject = sceneObject;
             networkObject.IsSpawned = true;
-            SpawnManager.SpawnedObjects[networkObject.NetworkObjectId] = networkObject;
-            SpawnManager.SpawnedObjectsList.Add(networkObject);
+            m_SpawnManager.SpawnedObjects[networkObject.NetworkObjectId] = networkObject;
+            m_SpawnManager.SpawnedObjectsList.Add(networkObject);
             if (playerObject && ownerClientId == LocalClientId && IsClient)
             {
                 m_LocalClient.PlayerObject = networkObject;
@@ -346,8 +351,8 @@ namespace Unity.Netcode
                     Debug.LogException(e);
                 }
             }
-            SpawnManager.SpawnedObjects.Remove(networkObject.NetworkObjectId);
-            SpawnManager.SpawnedObjectsList.Remove(networkObject);
+            m_SpawnManager.SpawnedObjects.Remove(networkObject.NetworkObjectId);
+            m_SpawnManager.SpawnedObjectsList.Remove(networkObject);
             networkObject.IsSpawned = false;
             if (destroy)
             {
