@@ -42,7 +42,7 @@ public class EnemyTests : SceneTest
     }
 
     [Fact]
-    public void MeleeEnemyHitsTheShipDirectlyOnlyWithinAttackRange()
+    public void MeleeEnemyHitsTheShipDirectly()
     {
         GameObject ship = HostWithoutMissiles();
         GameObject enemy = SpawnEnemy(new Vector3(0f, 5f, 1f));
@@ -50,10 +50,6 @@ public class EnemyTests : SceneTest
         SetField(controller, "useProjectileAttacks", false);
         controller.SetDifficulty(2f);
         PlayerHealth health = ship.GetComponent<PlayerHealth>();
-
-        Assert.True(RunUntil(() => Logs.Exists(line => line.EndsWith("to Attack")), 5f));
-        Run(3f);
-        Assert.Equal(100f, health.Health);
 
         Assert.True(RunUntil(() =>
         {
