@@ -179,8 +179,8 @@ public class HomingMissile : NetworkBehaviour
             // Update thruster particles if available
             if (thrusterParticles != null)
             {
-                var main = thrusterParticles.emission;
-                main.rateOverTime = currentSpeed * 2;
+                var emission = thrusterParticles.emission;
+                emission.rateOverTime = currentSpeed * 2;
             }
         }
         else
@@ -244,8 +244,8 @@ public class HomingMissile : NetworkBehaviour
             return;
             
         // Check if hit a player
-        NetworkObject player = other.GetComponent<NetworkObject>();
-        if (player != null && !(player.IsPlayerObject && player.OwnerClientId == ownerClientId))
+        NetworkObject hitNetObj = other.GetComponent<NetworkObject>();
+        if (hitNetObj != null && !(hitNetObj.IsPlayerObject && hitNetObj.OwnerClientId == ownerClientId))
         {
             // Hit another player
             IDamageable damageable = other.GetComponent<IDamageable>();
