@@ -231,7 +231,7 @@ public class CameraFollow : MonoBehaviour
                 float adaptivePredictionStrength = predictionStrength * speedRatio;
                 
                 // Apply prediction - subtle shift in view toward movement direction
-                positionOffset = (Vector3)velocity * adaptivePredictionStrength;
+                positionOffset = velocity * adaptivePredictionStrength;
                 
                 // Store for visualization
                 predictedPosition = basePosition + positionOffset;

@@ -698,8 +698,7 @@ public class EnemyController : NetworkBehaviour, IDamageable
         Vector2 directionToPlayer = ((Vector2)(targetPlayer.transform.position - transform.position)).normalized;
         
         // Apply burst movement if enabled and in a burst (using difficulty-adjusted speed)
-        float adjustedChaseSpeed = chaseSpeed * currentDifficulty;
-        float currentSpeed = adjustedChaseSpeed;
+        float currentSpeed = chaseSpeed * currentDifficulty;
         if (inBurst)
         {
             // A burst multiplies the chase speed. For example, 2.5 × 1.8 gives 4.5 at difficulty
@@ -924,7 +923,7 @@ public class EnemyController : NetworkBehaviour, IDamageable
             if (col.gameObject == gameObject) continue;
             
             neighborCount++;
-            Vector2 directionToNeighbor = (Vector2)(transform.position - col.transform.position);
+            Vector2 directionToNeighbor = transform.position - col.transform.position;
             float distance = directionToNeighbor.magnitude;
             
             // Skip if too close to avoid divide by zero

@@ -213,7 +213,7 @@ public class EnemyProjectile : NetworkBehaviour
                 spriteRenderer.color = projectileColor;
             }
             
-            Debug.Log($"Using custom visual prefab for projectile");
+            Debug.Log("Using custom visual prefab for projectile");
             // This returns early, so the root scale below is not applied; the prefab instance
             // alone carries visualScale.
             return;

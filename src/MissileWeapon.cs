@@ -137,9 +137,8 @@ public class MissileWeapon : NetworkBehaviour
         if (Time.time <= lastServerFireTime + fireRate || serverActiveMissiles.Count >= maxActiveMissiles)
             return;
         
-        // Calculate fire position and direction
+        // Calculate fire position
         Vector3 firePosition = firePoint != null ? firePoint.position : transform.position;
-        Vector3 fireDirection = transform.up;
         
         // Spawn the missile on the server
         GameObject missile = Instantiate(

@@ -638,8 +638,7 @@ public class PlayerController : NetworkBehaviour
                 transform.position += correction;
                 
                 // Also interpolate velocity to ensure physics match
-                Vector2 targetVelocity = targetNetworkVelocity;
-                rb.velocity = Vector2.Lerp(rb.velocity, targetVelocity, networkSmoothingFactor);
+                rb.velocity = Vector2.Lerp(rb.velocity, targetNetworkVelocity, networkSmoothingFactor);
             }
             else if (Quaternion.Angle(transform.rotation, targetNetworkRotation) <= 0.1f)
             {
