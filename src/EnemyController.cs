@@ -95,7 +95,7 @@ public class EnemyController : NetworkBehaviour, IDamageable
     [Tooltip("Minimum time to stick with current target")]
     [SerializeField] private float minTargetStickTime = 2.5f;
     
-    // Enhanced networking strategy: more state variables are networked for better syncing
+    // Networked state, written by the server
     private NetworkVariable<float> networkHealth = new NetworkVariable<float>();
     private NetworkVariable<Vector3> targetPosition = new NetworkVariable<Vector3>();
     private NetworkVariable<EnemyState> currentState = new NetworkVariable<EnemyState>(EnemyState.Idle);
@@ -135,7 +135,7 @@ public class EnemyController : NetworkBehaviour, IDamageable
     public float Health => networkHealth.Value;
     public float MaxHealth => maxHealth;
 
-    // Add a flag to track whether orientation has been initialized
+    // Tracks whether orientation has been initialized
     private bool initialOrientationSet = false;
 
     public override void OnNetworkSpawn()
@@ -328,7 +328,7 @@ public class EnemyController : NetworkBehaviour, IDamageable
         float distanceToHome = Vector3.Distance(transform.position, homePosition);
         float playerDistanceToHome = Vector3.Distance(targetPlayer.transform.position, homePosition);
         
-        // Enhanced state transition logic with more consistent state persistence
+        // State transitions based on the distances
         UpdateStateBasedOnDistances(distanceToPlayer, distanceToHome, playerDistanceToHome);
         
         // Update network variables for target position (for debugging)
@@ -860,7 +860,7 @@ public class EnemyController : NetworkBehaviour, IDamageable
             }
         }
         
-        // Enhanced Freelancer-style inertia physics:
+        // Freelancer-style inertia physics:
         // 1. Ship accelerates toward desired velocity rather than instantly changing
         // 2. Ship orientation follows velocity direction with a delay
         // 3. Turn rate is limited based on current speed

@@ -2,7 +2,7 @@ using Unity.Netcode;
 using UnityEngine;
 
 /// <summary>
-/// Improved HomingMissile with better target selection
+/// Homing missile that selects a target and steers toward it
 /// </summary>
 public class HomingMissile : NetworkBehaviour
 {

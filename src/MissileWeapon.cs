@@ -3,7 +3,7 @@ using UnityEngine;
 using System.Collections.Generic;
 
 /// <summary>
-/// Improved missile weapon with better auto-tracking
+/// Missile weapon with auto-tracking
 /// </summary>
 public class MissileWeapon : NetworkBehaviour
 {

@@ -506,7 +506,7 @@ public class PlayerController : NetworkBehaviour
             // full thrustSpeed.
             float currentThrustForce = thrustSpeed;
             
-            // Let's implement a more gradual speed increase
+            // Gradual speed increase
             if (useDynamicThrust && thrust > 0)
             {
                 // Calculate how close we are to max speed (1.0 at max speed, 0 at standstill)
@@ -585,7 +585,7 @@ public class PlayerController : NetworkBehaviour
         // Only sync when position/rotation has changed significantly
         if (Vector3.Distance(transform.position, networkPosition.Value) > positionSyncThreshold ||
             Quaternion.Angle(transform.rotation, networkRotation.Value) > rotationSyncThreshold ||
-            Vector2.Distance(rb.velocity, networkVelocity.Value) > maxSpeed * 0.1f)  // Add velocity check
+            Vector2.Distance(rb.velocity, networkVelocity.Value) > maxSpeed * 0.1f)
         {
             // Update network variables
             networkPosition.Value = transform.position;

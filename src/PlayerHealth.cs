@@ -2,7 +2,7 @@ using Unity.Netcode;
 using UnityEngine;
 
 /// <summary>
-/// Handles player health and damage with improved network synchronization
+/// Handles player health and damage with network synchronization
 /// </summary>
 public class PlayerHealth : NetworkBehaviour, IDamageable
 {
